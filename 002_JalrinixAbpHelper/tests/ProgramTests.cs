@@ -97,6 +97,33 @@ namespace Jalrinix.AbpHelper.Tests
         }
 
         [Fact]
+        public void Merge_CopiesTheServiceAndTurnsInHousePackagesIntoProjectReferences()
+        {
+            var source = WriteProject(Path.Combine(work, "svc", "src", "Sample.Api", "Sample.Api.csproj"), "net8.0", "Jalrinix.Utility", "Serilog");
+            File.WriteAllText(source, File.ReadAllText(source).Replace("</TargetFramework>", @"</TargetFramework><DocumentationFile>D:\docs\Sample.Api.xml</DocumentationFile>"));
+            Directory.CreateDirectory(Path.Combine(work, "svc", "bin"));
+            Directory.CreateDirectory(Path.Combine(work, "svc", ".git"));
+
+            Run("merge", "-s", Path.Combine(work, "svc"), "-t", "sample");
+
+            var copy = XDocument.Load(Path.Combine(work, "modules", "sample", "src", "Sample.Api", "Sample.Api.csproj"));
+            Assert.Equal(@"..\..\..\DotnetCoreExtensions\src\Jalrinix.Utility\Jalrinix.Utility.csproj", copy.Descendants("ProjectReference").Single().Attribute("Include").Value);
+            Assert.Equal("Serilog", copy.Descendants("PackageReference").Single().Attribute("Include").Value);
+            Assert.Empty(copy.Descendants("DocumentationFile"));
+            Assert.Contains(@"<DocumentationFile>D:\docs\Sample.Api.xml</DocumentationFile>", copy.DescendantNodes().OfType<XComment>().Single().Value);
+            Assert.False(Directory.Exists(Path.Combine(work, "modules", "sample", "bin")));
+            Assert.False(Directory.Exists(Path.Combine(work, "modules", "sample", ".git")));
+            Assert.Equal("1.0.0", Version(source, "Jalrinix.Utility"));
+        }
+
+        [Fact]
+        public void Merge_FromAMissingSource_CreatesNothing()
+        {
+            Assert.Contains("源路径不存在！", Run("merge", "-s", Path.Combine(work, "missing"), "-t", "sample"));
+            Assert.False(Directory.Exists(Path.Combine(work, "modules")));
+        }
+
+        [Fact]
         public void CommandList_IsPrintedForNoOrAnUnknownCommand_AndHelpPrintsUsage()
         {
             foreach (var output in new[] { Run(), Run("updat") })

@@ -21,9 +21,9 @@ namespace Jalrinix.AbpHelper.AbpMerge
     #region 合并Abp到内部
     /// <summary>
     /// Destination is the text before the last "modules" in the tool's own base folder plus
-    /// "modules\" and targetFloder. For example, a base of D:\work\modules\tools\ with target
-    /// "sample" gives D:\work\modules\sample. With no "modules" in that path, the result is the
-    /// relative "modules\sample".
+    /// "modules", the platform's separator and targetFloder. For example, a base of
+    /// D:\work\modules\tools\ with target "sample" gives D:\work\modules\sample. With no "modules"
+    /// in that path, the result is the relative "modules\sample" ("modules/sample" on Linux).
     /// </summary>
     public static void MergeAbpProject(string sourcePath, string targetFloder)
     {
@@ -31,7 +31,7 @@ namespace Jalrinix.AbpHelper.AbpMerge
       var appBaseDirectory = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
       //得到module目录
       Regex modulePath = new Regex(@"(?<module>.*)modules.*");
-      var destinationPath = modulePath.Match(appBaseDirectory).Groups["module"].Value + "modules\\" + targetFloder;
+      var destinationPath = modulePath.Match(appBaseDirectory).Groups["module"].Value + "modules" + Path.DirectorySeparatorChar + targetFloder;
       
       if (Directory.Exists(sourcePath) == false)
       {
@@ -75,9 +75,9 @@ namespace Jalrinix.AbpHelper.AbpMerge
       bool ret = false;
       try
       {
-        // Trailing backslashes make the paths Windows-style.
-        sourcePath = sourcePath.EnsureEndsWith('\\');
-        destinationPath = destinationPath.EnsureEndsWith('\\');
+        // Both paths end with the platform's separator.
+        sourcePath = sourcePath.EnsureEndsWith(Path.DirectorySeparatorChar);
+        destinationPath = destinationPath.EnsureEndsWith(Path.DirectorySeparatorChar);
 
         if (Directory.Exists(sourcePath))
         {
@@ -144,11 +144,11 @@ namespace Jalrinix.AbpHelper.AbpMerge
       Regex filePath = new Regex(@".*modules(?<numpath>.*)csproj");
       // Takes the part between the last "modules" and "csproj". For
       // ...\modules\sample\src\Sample.Api\Sample.Api.csproj this gives
-      // "\sample\src\Sample.Api\Sample.Api.", with 4 backslashes, so samecnt is 3.
+      // "\sample\src\Sample.Api\Sample.Api.", with 4 separators, so samecnt is 3.
       string numpath = filePath.Match(csprojFile).Groups["numpath"].Value ?? "";
 
       //计算同级
-      Regex regex = new Regex(@"\\", RegexOptions.Compiled);
+      Regex regex = new Regex(Regex.Escape(Path.DirectorySeparatorChar.ToString()), RegexOptions.Compiled);
       // With samecnt 3 the mapped path gets "..\..\..\", which climbs from the project folder up
       // to the modules folder.
       var samecnt = regex.Matches(numpath).Count - 1;
