@@ -46,9 +46,10 @@ namespace Volo.Abp.Cli
             var commandLineArgs = Parse(args);
             using (var scope = serviceScopeFactory.CreateScope())
             {
+                IConsoleCommand Command(Type type) => (IConsoleCommand)scope.ServiceProvider.GetRequiredService(type);
                 if (commandLineArgs.Command == "help" && commandLineArgs.Target != null && options.Commands.TryGetValue(commandLineArgs.Target, out var helpType))
                 {
-                    Console.WriteLine(((IConsoleCommand)scope.ServiceProvider.GetRequiredService(helpType)).GetUsageInfo());
+                    Console.WriteLine(Command(helpType).GetUsageInfo());
                     return;
                 }
                 if (commandLineArgs.Command == null || !options.Commands.TryGetValue(commandLineArgs.Command, out var commandType))
@@ -57,11 +58,11 @@ namespace Volo.Abp.Cli
                     Console.WriteLine("Command List:");
                     foreach (var command in options.Commands)
                     {
-                        Console.WriteLine($"    {command.Key,-12}{((IConsoleCommand)scope.ServiceProvider.GetRequiredService(command.Value)).GetShortDescription()}");
+                        Console.WriteLine($"    {command.Key,-12}{Command(command.Value).GetShortDescription()}");
                     }
                     return;
                 }
-                await ((IConsoleCommand)scope.ServiceProvider.GetRequiredService(commandType)).ExecuteAsync(commandLineArgs);
+                await Command(commandType).ExecuteAsync(commandLineArgs);
             }
         }
 

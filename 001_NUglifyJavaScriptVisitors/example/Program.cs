@@ -74,8 +74,6 @@ namespace Example
             global.LexicallyDeclaredNames.Add((BindingIdentifier)b.Binding);
             global.LexicallyDeclaredNames.Add(x1);
             global.LexicallyDeclaredNames.Add(x2);
-            new ActivationObject(global, ScopeType.Function);
-            new ActivationObject(global, ScopeType.Function);
 
             using (var validator = new ContextValidationVisitor(parser))
             {

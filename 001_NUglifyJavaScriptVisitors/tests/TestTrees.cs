@@ -101,7 +101,7 @@ namespace JavaScriptVisitors.Tests
 
         public static UnaryExpression Unary(JSToken token) => new UnaryExpression { OperatorToken = token, Operand = Ref("x") };
 
-        public static T Declare<T>(T scope, INameDeclaration[] lexical, params INameDeclaration[] vars) where T : ActivationObject
+        public static ActivationObject Declare(ActivationObject scope, INameDeclaration[] lexical, params INameDeclaration[] vars)
         {
             foreach (var name in lexical)
             {
