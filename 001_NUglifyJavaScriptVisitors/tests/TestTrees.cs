@@ -46,15 +46,16 @@ namespace JavaScriptVisitors.Tests
 
     internal static class Js
     {
-        public static BlockStatement Block(params AstNode[] statements)
+        private static T Fill<T>(T list, AstNode[] nodes) where T : NodeList<AstNode>
         {
-            var block = new BlockStatement();
-            foreach (var statement in statements)
+            foreach (var node in nodes)
             {
-                block.Add(statement);
+                list.Add(node);
             }
-            return block;
+            return list;
         }
+
+        public static BlockStatement Block(params AstNode[] statements) => Fill(new BlockStatement(), statements);
 
         public static BlockStatement Strict(params AstNode[] statements)
         {
@@ -72,15 +73,7 @@ namespace JavaScriptVisitors.Tests
 
         public static ParameterDeclaration Param(string name, AstNode initializer = null) => new ParameterDeclaration { Binding = Id(name), Initializer = initializer };
 
-        public static AstNodeList List(params AstNode[] nodes)
-        {
-            var list = new AstNodeList();
-            foreach (var node in nodes)
-            {
-                list.Add(node);
-            }
-            return list;
-        }
+        public static AstNodeList List(params AstNode[] nodes) => Fill(new AstNodeList(), nodes);
 
         public static AstNodeList Params(params string[] names) => List(names.Select(name => Param(name)).ToArray());
 

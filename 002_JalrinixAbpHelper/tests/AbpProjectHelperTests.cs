@@ -4,6 +4,11 @@ using Xunit;
 
 namespace Jalrinix.AbpHelper.Tests
 {
+    /// <summary>
+    /// The helper writes to the console, which the Program.Main tests capture, so these tests run
+    /// in the same collection.
+    /// </summary>
+    [Collection("Program.Main")]
     public class AbpProjectHelperTests : IDisposable
     {
         private readonly string work = Directory.CreateTempSubdirectory("abphelper").FullName;
