@@ -226,8 +226,8 @@ namespace NUglify.JavaScript.Visitors
             parameterYield = node.IsGenerator;
             parameterAwait = node.IsAsync;
             node.ParameterDeclarations?.Accept(this);
-            // The parameter flags apply only to the parameter list. They are cleared so bindings
-            // in the body are not checked against them.
+            // The parameter flags apply only to the parameter list. They are cleared, and bindings
+            // in the body are checked against the body's Await and Yield instead.
             parameterYield = false;
             parameterAwait = false;
             // Await and Yield are enabled only after the parameters are visited. An await or yield
@@ -248,7 +248,7 @@ namespace NUglify.JavaScript.Visitors
             {
                 return;
             }
-            if (JSScanner.IsKeyword(node.Name, context.Strict) || (parameterYield && node.Name == "yield") || (parameterAwait && node.Name == "await"))
+            if (JSScanner.IsKeyword(node.Name, context.Strict) || ((parameterYield || context.Yield) && node.Name == "yield") || ((parameterAwait || context.Await) && node.Name == "await"))
             {
                 Error(node.Context, JSError.KeywordUsedAsIdentifier);
                 return;

@@ -34,6 +34,9 @@ namespace Jalrinix.AbpHelper.Tests
             var host = ProgramTests.WriteProject(Path.Combine(work, "Sample.Host.csproj"), "netcoreapp3.1", "Microsoft.Extensions.Http", "Microsoft.Data.Sqlite", "Microsoft.AspNetCore.Mvc", "Hangfire.AspNetCore", "Microsoft.AspNetCore.Http");
             var efCore = ProgramTests.WriteProject(Path.Combine(work, "Sample.EntityFrameworkCore.csproj"), "netstandard2.0", "Volo.Abp.Core");
             var other = ProgramTests.WriteProject(Path.Combine(work, "Sample.Domain.csproj"), "netstandard2.0", "Volo.Abp.Core");
+            var web = ProgramTests.WriteProject(Path.Combine(work, "Sample.Web.csproj"), "netcoreapp3.1");
+            var application = Path.Combine(work, "Sample.Application.csproj");
+            File.WriteAllText(application, "<Project><ItemGroup><PackageReference Include=\"Volo.Abp.Ddd.Application\"><Version>1.0.0</Version></PackageReference></ItemGroup></Project>");
 
             AbpProjectHelper.UpdateAbpVersion(work, "4.4.3", "4.2.0");
 
@@ -47,6 +50,8 @@ namespace Jalrinix.AbpHelper.Tests
             Assert.Equal("net5.0", Framework(efCore));
             Assert.Equal("netstandard2.0", Framework(other));
             Assert.False(HostingModel(other));
+            Assert.Equal("net5.0", Framework(web));
+            Assert.Equal("4.4.3", XDocument.Load(application).Descendants("Version").Single().Value);
         }
 
         [Fact]

@@ -57,15 +57,16 @@ namespace Jalrinix.AbpHelper.AbpVersion
           foreach (XmlNode node in nodes)
           {
             string nodeValue = node.Attributes["Include"]?.Value;
+            // The version is the Version attribute or else a Version child element; a reference
+            // with neither, as under central package versions, is left as it is.
+            XmlNode versionNode = (XmlNode)node.Attributes["Version"] ?? node["Version"];
             if (!nodeValue.IsNullOrEmpty())
             {
               // The exact "Volo.Abp" name plus prefixes with a trailing dot, so a name that only
               // starts with those letters is not matched.
               if (nodeValue == "Volo.Abp" || nodeValue.StartsWith("Volo.Abp.") || nodeValue.StartsWith("Volo.Saas.") || nodeValue.StartsWith("Volo.Chat.") || nodeValue.StartsWith("Volo.Docs."))
               {
-                // Assumes the reference carries a Version attribute; one set elsewhere, for
-                // example by central package versions, gives a null reference here.
-                node.Attributes["Version"].Value = version;
+                versionNode?.InnerText = version;
               }
 
               if (nodeValue.StartsWith("Jalrinix.") 
@@ -73,7 +74,7 @@ namespace Jalrinix.AbpHelper.AbpVersion
                 || nodeValue.StartsWith("Jalrizo.") 
                 )
               {
-                node.Attributes["Version"].Value = hversion;
+                versionNode?.InnerText = hversion;
               }
 
               // For a 4.x framework, Microsoft packages are moved to the 5.0 line, with a floating
@@ -95,49 +96,23 @@ namespace Jalrinix.AbpHelper.AbpVersion
 
                   if ("Microsoft.AspNetCore.Mvc" == nodeValue)
                   {
-                    node.Attributes["Version"].Value = "2.2.0";
+                    versionNode?.InnerText = "2.2.0";
                   }
 
                   if ("Hangfire.AspNetCore" == nodeValue)
                   {
-                    node.Attributes["Version"].Value = "1.7.18";
+                    versionNode?.InnerText = "1.7.18";
                   }
 
                   if (list.Contains(nodeValue)
                       || nodeValue.StartsWith("Microsoft.Extensions.")
                      || nodeValue.StartsWith("Microsoft.EntityFrameworkCore."))
                   {
-                    node.Attributes["Version"].Value = "5.0.*";
+                    versionNode?.InnerText = "5.0.*";
                   }
                 }
 
-                // This sits inside the package loop, so it runs once per PackageReference; the
-                // AspNetCoreHostingModel null check keeps it from being inserted twice.
-                if (version.StartsWith("4."))
-                {
-                    XmlNode targetFramework = doc.SelectSingleNode("/Project/PropertyGroup/TargetFramework");
-                    if (targetFramework != null)
-                    {
-                        if (filename.EndsWith(".Host.csproj") && doc.SelectSingleNode("/Project/PropertyGroup/AspNetCoreHostingModel") == null)
-                        {
-                            XmlElement xmlElement = doc.CreateElement("AspNetCoreHostingModel");
-                            xmlElement.InnerText = "InProcess";
-                            // The element goes into the first PropertyGroup right after
-                            // TargetFramework, which must therefore be in that same group.
-                            doc.SelectSingleNode("/Project/PropertyGroup").InsertAfter(xmlElement, targetFramework);
-                        }
-
-                        // EntityFrameworkCore projects are forced to net5.0 whatever their current
-                        // target; others change only from netcoreapp3.1.
-                        if (targetFramework?.InnerText == "netcoreapp3.1" || filename.EndsWith(".EntityFrameworkCore.csproj"))
-                        {
-                            targetFramework.InnerText = "net5.0";
-                        }
-                    }
-                }
-
-                // For a 5.x framework the same Microsoft list moves to 6.0.0 and targets move from
-                // net5.0 to net6.0.
+                // For a 5.x framework the same Microsoft list moves to 6.0.0.
                 if (version.StartsWith("5."))
                 {
                     List<string> list = new List<string>
@@ -155,34 +130,63 @@ namespace Jalrinix.AbpHelper.AbpVersion
 
                     if ("Newtonsoft.Json" == nodeValue)
                     {
-                        node.Attributes["Version"].Value = "13.0.1";
+                        versionNode?.InnerText = "13.0.1";
                     }
 
                     if (list.Contains(nodeValue)
                         || nodeValue.StartsWith("Microsoft.Extensions.")
                        || nodeValue.StartsWith("Microsoft.EntityFrameworkCore."))
                     {
-                        node.Attributes["Version"].Value = "6.0.0";
-                    }
-
-                    XmlNode targetFramework = doc.SelectSingleNode("/Project/PropertyGroup/TargetFramework");
-                    if (targetFramework != null)
-                    {
-                        if (filename.EndsWith(".Host.csproj") && doc.SelectSingleNode("/Project/PropertyGroup/AspNetCoreHostingModel") == null)
-                        {
-                            XmlElement xmlElement = doc.CreateElement("AspNetCoreHostingModel");
-                            xmlElement.InnerText = "InProcess";
-                            doc.SelectSingleNode("/Project/PropertyGroup").InsertAfter(xmlElement, targetFramework);
-                        }
-
-                        if (targetFramework?.InnerText == "net5.0" || filename.EndsWith(".EntityFrameworkCore.csproj"))
-                        {
-                            targetFramework.InnerText = "net6.0";
-                        }
+                        versionNode?.InnerText = "6.0.0";
                     }
                 }
 
             }
+          }
+
+          // The target framework is set once per project after the package loop, so a project
+          // without package references is retargeted as well.
+          if (version.StartsWith("4."))
+          {
+              XmlNode targetFramework = doc.SelectSingleNode("/Project/PropertyGroup/TargetFramework");
+              if (targetFramework != null)
+              {
+                  if (filename.EndsWith(".Host.csproj") && doc.SelectSingleNode("/Project/PropertyGroup/AspNetCoreHostingModel") == null)
+                  {
+                      XmlElement xmlElement = doc.CreateElement("AspNetCoreHostingModel");
+                      xmlElement.InnerText = "InProcess";
+                      // The element goes right after TargetFramework, in whichever PropertyGroup
+                      // holds it.
+                      targetFramework.ParentNode.InsertAfter(xmlElement, targetFramework);
+                  }
+
+                  // EntityFrameworkCore projects are forced to net5.0 whatever their current
+                  // target; others change only from netcoreapp3.1.
+                  if (targetFramework?.InnerText == "netcoreapp3.1" || filename.EndsWith(".EntityFrameworkCore.csproj"))
+                  {
+                      targetFramework.InnerText = "net5.0";
+                  }
+              }
+          }
+
+          // For a 5.x framework targets move from net5.0 to net6.0.
+          if (version.StartsWith("5."))
+          {
+              XmlNode targetFramework = doc.SelectSingleNode("/Project/PropertyGroup/TargetFramework");
+              if (targetFramework != null)
+              {
+                  if (filename.EndsWith(".Host.csproj") && doc.SelectSingleNode("/Project/PropertyGroup/AspNetCoreHostingModel") == null)
+                  {
+                      XmlElement xmlElement = doc.CreateElement("AspNetCoreHostingModel");
+                      xmlElement.InnerText = "InProcess";
+                      targetFramework.ParentNode.InsertAfter(xmlElement, targetFramework);
+                  }
+
+                  if (targetFramework?.InnerText == "net5.0" || filename.EndsWith(".EntityFrameworkCore.csproj"))
+                  {
+                      targetFramework.InnerText = "net6.0";
+                  }
+              }
           }
 
           doc.Save(file);
