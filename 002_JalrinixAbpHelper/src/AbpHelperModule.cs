@@ -1,6 +1,5 @@
 using System.Net.Http;
 using Jalrinix.AbpHelper.Commands;
-using Serilog;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

@@ -1,4 +1,3 @@
-using Serilog;
 using System;
 using System.IO;
 using System.Threading.Tasks;
