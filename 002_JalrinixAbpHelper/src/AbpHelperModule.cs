@@ -26,8 +26,6 @@ namespace Jalrinix.AbpHelper
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
-            var configuration = context.Services.GetConfiguration();
-            
             Configure<AbpCliOptions>(options =>
             {
                 // Clearing first drops the stock CLI commands, so only "update" and "merge" are
