@@ -21,17 +21,17 @@ namespace Jalrinix.AbpHelper.AbpMerge
     #region 合并Abp到内部
     /// <summary>
     /// Destination is the text before the last "modules" in the tool's own base folder plus
-    /// "modules", the platform's separator and targetFloder. For example, a base of
+    /// "modules", the platform's separator and targetFolder. For example, a base of
     /// D:\work\modules\tools\ with target "sample" gives D:\work\modules\sample. With no "modules"
     /// in that path, the result is the relative "modules\sample" ("modules/sample" on Linux).
     /// </summary>
-    public static void MergeAbpProject(string sourcePath, string targetFloder)
+    public static void MergeAbpProject(string sourcePath, string targetFolder)
     {
       //0. 获取执行路径，得到目标地址，并做相应的处理
       var appBaseDirectory = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
       //得到module目录
       Regex modulePath = new Regex(@"(?<module>.*)modules.*");
-      var destinationPath = modulePath.Match(appBaseDirectory).Groups["module"].Value + "modules" + Path.DirectorySeparatorChar + targetFloder;
+      var destinationPath = modulePath.Match(appBaseDirectory).Groups["module"].Value + "modules" + Path.DirectorySeparatorChar + targetFolder;
       
       if (Directory.Exists(sourcePath) == false)
       {
@@ -68,9 +68,9 @@ namespace Jalrinix.AbpHelper.AbpMerge
     /// </summary>
     /// <param name="sourcePath"></param>
     /// <param name="destinationPath"></param>
-    /// <param name="overwriteexisting"></param>
+    /// <param name="overwriteExisting"></param>
     /// <returns></returns>
-    private static bool CopyDirectory(string sourcePath, string destinationPath, bool overwriteexisting = true)
+    private static bool CopyDirectory(string sourcePath, string destinationPath, bool overwriteExisting = true)
     {
       bool ret = false;
       try
@@ -84,12 +84,12 @@ namespace Jalrinix.AbpHelper.AbpMerge
           DirectoryHelper.CreateIfNotExists(destinationPath);
 
           //拷贝文件
-          foreach (string fileInfo in Directory.GetFiles(sourcePath))
+          foreach (string filePath in Directory.GetFiles(sourcePath))
           {
-            FileInfo file = new FileInfo(fileInfo);
+            FileInfo file = new FileInfo(filePath);
             try
             {
-              System.IO.File.Copy(fileInfo, Path.Combine(destinationPath, file.Name), overwriteexisting);
+              System.IO.File.Copy(filePath, Path.Combine(destinationPath, file.Name), overwriteExisting);
             }
             catch (Exception ex)
             {
@@ -99,13 +99,13 @@ namespace Jalrinix.AbpHelper.AbpMerge
           }
 
           //拷贝文件夹
-          foreach (string dirInfo in Directory.GetDirectories(sourcePath))
+          foreach (string dirPath in Directory.GetDirectories(sourcePath))
           {
-            DirectoryInfo dir = new DirectoryInfo(dirInfo);
+            DirectoryInfo dir = new DirectoryInfo(dirPath);
             // Dot-folders, such as .git or .vs, and bin and obj are not copied.
             if (!dir.Name.StartsWith(".") && !IgnoreDirs.Contains(dir.Name) )
             {
-              if (CopyDirectory(dirInfo, Path.Combine(destinationPath, dir.Name), overwriteexisting) == false)
+              if (CopyDirectory(dirPath, Path.Combine(destinationPath, dir.Name), overwriteExisting) == false)
               {
                     return false;
               }
@@ -168,14 +168,14 @@ namespace Jalrinix.AbpHelper.AbpMerge
         string nodeValue = node.Attributes["Include"].Value;
         if (ins.internalmodules.ContainsKey(nodeValue))
         {
-          var toInserPath = ins.internalmodules[nodeValue] ?? "";
+          var toInsertPath = ins.internalmodules[nodeValue] ?? "";
           for (int i = 0; i < samecnt; i++)
           {
-            toInserPath = @"..\" + toInserPath;
+            toInsertPath = @"..\" + toInsertPath;
           }
 
           XmlElement xmlElement = doc.CreateElement("ProjectReference");
-          xmlElement.SetAttribute("Include", toInserPath ?? "");
+          xmlElement.SetAttribute("Include", toInsertPath ?? "");
           // New references are appended to the first ItemGroup, which may not be the group that
           // held the package reference.
           doc.SelectSingleNode("/Project/ItemGroup").AppendChild(xmlElement);

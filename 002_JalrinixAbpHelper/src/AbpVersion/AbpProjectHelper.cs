@@ -199,18 +199,18 @@ namespace Jalrinix.AbpHelper.AbpVersion
           Console.WriteLine("读取文件夹:" + root);
           //忽略的目录
           List<string> ignoreDirs = new List<string>() { "node_modules", "bin", "obj" };
-          // 文件格式后缀列表（扩展名）
-          List<string> palist = new List<string>();
+          // 检索到的文件路径列表
+          List<string> paths = new List<string>();
           if (!Directory.Exists(root))
           {
-            return palist.ToArray();
+            return paths.ToArray();
           }
 
           // 对文件夹进行过滤
           var dirInfo = new DirectoryInfo(root);
           if (ignoreDirs.Contains(dirInfo.Name))
           {
-            return palist.ToArray();
+            return paths.ToArray();
           }
 
           foreach (string d in Directory.GetFileSystemEntries(root))
@@ -222,16 +222,16 @@ namespace Jalrinix.AbpHelper.AbpVersion
               // dot, as in ".csproj".
               if (fi.Extension == suffix)
               {
-                palist.Add(d);
+                paths.Add(d);
               }
             }
             else if (d.IsDirectory())//文件夹的情况
             {
-              palist.AddRange(DeepSearch(d, suffix));
+              paths.AddRange(DeepSearch(d, suffix));
             }
           }
 
-          return palist.ToArray();
+          return paths.ToArray();
         }
         #endregion
     }
