@@ -216,9 +216,8 @@ namespace NUglify.JavaScript.Visitors
             foreach (var binding in BindingsVisitor.Bindings(node.ParameterDeclarations))
             {
                 // Duplicate parameter names are tolerated only in non-strict, non-arrow,
-                // non-method functions whose parameters are all plain identifiers. The
-                // non-short-circuit | is harmless here because every operand is a plain bool.
-                if (!names.Add(binding.Name) && ((context.Strict || !simple) | arrow | method))
+                // non-method functions whose parameters are all plain identifiers.
+                if (!names.Add(binding.Name) && (context.Strict || !simple || arrow || method))
                 {
                     Error(binding.Context, JSError.StrictModeDuplicateArgument);
                 }
@@ -242,8 +241,8 @@ namespace NUglify.JavaScript.Visitors
 
         public override void Visit(BindingIdentifier node)
         {
-            // Class field names may be reserved words or private names. They grammar
-            // therefore must not be treated like variable bindings.
+            // Class field names may be reserved words or private names, so they must not be
+            // treated like variable bindings.
             if (node == null || node.Parent is ClassField)
             {
                 return;
@@ -255,7 +254,7 @@ namespace NUglify.JavaScript.Visitors
             }
             if (context.Strict && (node.Name == "eval" || node.Name == "arguments"))
             {
-                // A destructuring have several variable declarations as ancestors, so
+                // A destructuring may have several variable declarations as ancestors, so
                 // climb to the declaration that owns this particular binding.
                 AstNode owner = node.Parent;
                 // The climb stops at the nearest owning declaration. For example, the identifier a
@@ -385,13 +384,13 @@ namespace NUglify.JavaScript.Visitors
                 {
                     owner = owner.Parent;
                 }
-                if (owner is ClassNode node && !(node.Binding is BindingIdentifier))
+                if (owner is ClassNode classNode && !(classNode.Binding is BindingIdentifier))
                 {
                     continue;
                 }
                 // Function declarations directly in a non-module, non-lexical scope are skipped,
                 // so they may repeat without being reported.
-                if (declaration is AstNode node2 && node2.Parent is FunctionObject && !(scope is ModuleScope) && scope.ScopeType != ScopeType.Lexical)
+                if (declaration is AstNode declarationNode && declarationNode.Parent is FunctionObject && !(scope is ModuleScope) && scope.ScopeType != ScopeType.Lexical)
                 {
                     continue;
                 }
